@@ -1,0 +1,70 @@
+using HarmonyLib;
+using UnityEngine;
+
+namespace PlacementPlus.Patches
+{
+    // ---------------------------------------------------------------------
+    // Ceiling-Item Drop Fix.
+    //
+    // A carried item is held at y=1.0 at its mesh center, so an item whose
+    // collider half-height is below 1.0 ends up with its bottom below the
+    // floor. After each controller Update the carried item is lifted by the
+    // difference.
+    // ---------------------------------------------------------------------
+    [HarmonyPatch(typeof(InteractableController), "Update")]
+    internal static class CeilingItemFixPatch
+    {
+        static void Postfix(InteractableController __instance)
+        {
+            try
+            {
+                // A missing CeilingFixItems entry counts as on.
+                if (!(PlacementConfig.CeilingFixItems?.Value ?? true)) return;
+                if ((Object)__instance == (Object)null || !__instance.isCarriedByPlayer) return;
+
+                // Leave the item alone while the placement mode is active.
+                if (PlacementController.ModeActive) return;
+
+                Interactable inter = __instance.interactable;
+                if (inter == null || inter.preset == null) return;
+
+                // Only items using the free-lock placement mode.
+                if (inter.preset.apartmentPlacementMode != InteractablePreset.ApartmentPlacementMode.freeLock)
+                    return;
+
+                // Only while the carried placement is valid.
+                if (!__instance.apartmentPlacementIsValid) return;
+
+                float extY = __instance.colliderExtents.y;
+                // Zero or negative extents would give a lift of the full 1.0, so they are skipped.
+                if (extY <= 0f) return;
+
+                // Example: a half-height of 0.4 gives a 0.6 lift, so the bottom sits at 1.0 - 0.4
+                // + 0.6 = 1.2 minus 0.4... i.e. at y 0.6 above the hold line minus extent, level
+                // with the floor.
+                float delta = 1.0f - extY;
+
+                // Apply when the half-height is under 1.0, i.e. the bottom
+                // would poke below the floor.
+                if (delta > 0.01f)
+                {
+                    // Cap >2m lifts — degenerate geometry guard.
+                    delta = Mathf.Min(delta, 2.0f);
+
+                    // Lift the visual/physics object.
+                    Transform physT = (Object)__instance.alternativePhysicsParent != (Object)null
+                        ? __instance.alternativePhysicsParent : __instance.transform;
+                    Vector3 p = physT.position;
+                    physT.position = new Vector3(p.x, p.y + delta, p.z);
+
+                    // Keep the interactable's world position in sync.
+                    Vector3 lsp = inter.wPos;
+                    // Without this the interactable's stored position would lag behind the lifted
+                    // transform.
+                    inter.wPos = new Vector3(lsp.x, lsp.y + delta, lsp.z);
+                }
+            }
+            catch { }
+        }
+    }
+}
