@@ -45,6 +45,19 @@ namespace PlacementPlus.Tests
             Scene = new Scene();
         }
 
+        protected static readonly Vector3 Cube = new Vector3(0.4f, 0.4f, 0.4f);
+
+        // An item 1 m ahead of the player, carried as the game's pickup leaves it.
+        protected Interactable Carry(string name = "Crate", InteractablePreset.ApartmentPlacementMode mode = default)
+        {
+            Interactable item = Scene.AddItem(name, new Vector3(0f, 1f, 1f), Cube, mode);
+            ActionController.Instance.PickUp(item, Scene.Player.currentNode, Scene.Player);
+            return item;
+        }
+
+        protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.001f) =>
+            Assert.True(Vector3.Distance(expected, actual) <= tolerance, $"expected {expected}, got {actual}");
+
         // Down in one frame, up in the next.
         protected static void Press(params KeyCode[] keys)
         {
