@@ -84,7 +84,8 @@ public class FirstPersonItemController : MonoBehaviour
         return true;
     }
 
-    // Out of the slot: destroyed, or dropped 1 m in front of the player (thrown when asked).
+    // Out of the slot: destroyed, or dropped 1 m in front of the player, facing the player's way
+    // (thrown when asked).
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void EmptySlot(InventorySlot emptySlot, bool throwObject, bool destroyObject, bool playSound, bool updateUI)
     {
@@ -94,7 +95,7 @@ public class FirstPersonItemController : MonoBehaviour
         if (destroyObject) { inter.Delete(); return; }
         inter.spawnedObject.activeSelf = true;
         Transform cam = Player.Instance.cam.transform;
-        inter.MoveInteractable(cam.position + cam.forward, inter.wEuler, false);
+        inter.MoveInteractable(cam.position + cam.forward, new Vector3(0f, cam.eulerAngles.y, 0f), false);
         inter.controller.enabled = true;
         inter.controller.DropThis(throwObject);
     }
