@@ -103,7 +103,7 @@ namespace PlacementPlus.Patches
             {
                 if (inter == null || inter.preset == null) return;
                 if (ApartmentShutters.IsOurBreaker(inter) &&
-                    inter.preset.specialCaseFlag == InteractablePreset.SpecialCase.consumerBreakerSC)
+                    inter.preset.specialCaseFlag == InteractablePreset.SpecialCase.Breaker)
                 {
                     // Opening the door first keeps a removed breaker from leaving its window
                     // sealed.

@@ -115,9 +115,9 @@ namespace PlacementPlus.Patches
                 // Doors are driven only after the stock switch has applied the new state.
                 if (!__state || !ApartmentShutters.Enabled) return;
                 if (__instance == null || __instance.preset == null) return;
-                // Only consumer-breaker presets drive doors; other switches of ours only get
-                // lockdown suppression.
-                if (__instance.preset.specialCaseFlag != InteractablePreset.SpecialCase.consumerBreakerSC) return;
+                // Only Breaker presets drive doors; other switches of ours (the power breakers)
+                // only get lockdown suppression.
+                if (__instance.preset.specialCaseFlag != InteractablePreset.SpecialCase.Breaker) return;
 
                 ApartmentShutters.DriveDoors(__instance, val);
             }

@@ -7,7 +7,7 @@ using UnityEngine;
 
 public class InteractablePreset : ScriptableObject
 {
-    public enum SpecialCase { None, Window, Breaker, PowerBreaker, PowerBreakerSlave, consumerBreakerSC }
+    public enum SpecialCase { None, Window, Breaker, PowerBreaker, PowerBreakerSlave }
     public enum ApartmentPlacementMode { None, Vertical, Ceiling, freeLock }
 
     public class InteractionAction
