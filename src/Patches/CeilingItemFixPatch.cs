@@ -6,10 +6,10 @@ namespace PlacementPlus.Patches
     // ---------------------------------------------------------------------
     // Ceiling-Item Drop Fix.
     //
-    // A carried item is held at y=1.0 at its mesh center, so an item whose
-    // collider half-height is below 1.0 ends up with its bottom below the
-    // floor. After each controller Update the carried item is lifted by the
-    // difference.
+    // A carried ceiling-mode item is held with its centre 1.0 under the
+    // ceiling, so an item whose collider half-height is below 1.0 hangs with
+    // its top below the ceiling. After each controller Update the carried
+    // item is lifted by 1.0 - half-height, so its top meets the ceiling.
     // ---------------------------------------------------------------------
     [HarmonyPatch(typeof(InteractableController), "Update")]
     internal static class CeilingItemFixPatch
@@ -28,8 +28,8 @@ namespace PlacementPlus.Patches
                 Interactable inter = __instance.interactable;
                 if (inter == null || inter.preset == null) return;
 
-                // Only items using the free-lock placement mode.
-                if (inter.preset.apartmentPlacementMode != InteractablePreset.ApartmentPlacementMode.freeLock)
+                // Only items using the ceiling placement mode.
+                if (inter.preset.apartmentPlacementMode != InteractablePreset.ApartmentPlacementMode.Ceiling)
                     return;
 
                 // Only while the carried placement is valid.
@@ -39,13 +39,12 @@ namespace PlacementPlus.Patches
                 // Zero or negative extents would give a lift of the full 1.0, so they are skipped.
                 if (extY <= 0f) return;
 
-                // Example: a half-height of 0.4 gives a 0.6 lift, so the bottom sits at 1.0 - 0.4
-                // + 0.6 = 1.2 minus 0.4... i.e. at y 0.6 above the hold line minus extent, level
-                // with the floor.
+                // Example: a half-height of 0.4 gives a 0.6 lift, so the centre sits 0.4 under the
+                // ceiling and the top meets it.
                 float delta = 1.0f - extY;
 
-                // Apply when the half-height is under 1.0, i.e. the bottom
-                // would poke below the floor.
+                // Apply when the half-height is under 1.0, i.e. the top
+                // would hang below the ceiling.
                 if (delta > 0.01f)
                 {
                     // Cap >2m lifts — degenerate geometry guard.

@@ -8,7 +8,7 @@ using UnityEngine;
 public class InteractablePreset : ScriptableObject
 {
     public enum SpecialCase { None, Window, Breaker, PowerBreaker, PowerBreakerSlave }
-    public enum ApartmentPlacementMode { None, Vertical, Ceiling, freeLock }
+    public enum ApartmentPlacementMode { None, Vertical, Ceiling }
 
     public class InteractionAction
     {

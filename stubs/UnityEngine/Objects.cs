@@ -14,7 +14,7 @@ namespace UnityEngine
     public class Object : Il2CppObjectBase
     {
         internal static readonly List<Object> Live = new List<Object>();
-        public string name;
+        public virtual string name { get; set; }
         public Object() { Live.Add(this); }
         public override string ToString() => name;
     }
@@ -89,6 +89,7 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
+        public override string name { get => gameObject.name; set => gameObject.name = value; }
         public Transform transform => gameObject.transform;
         public Il2CppArrayBase<T> GetComponentsInChildren<T>(bool includeInactive) where T : class =>
             gameObject.GetComponentsInChildren<T>(includeInactive);
