@@ -437,7 +437,7 @@ namespace PlacementPlus {
             if (Input.GetKey(k)) {
                 // A key held before this tracking saw its press still waits 0.35s from now before
                 // repeating.
-                if (!_repeatAt.TryGetValue(k, out var t)) t = now + 0.35f;
+                if (!_repeatAt.TryGetValue(k, out var t)) _repeatAt[k] = t = now + 0.35f;
                 if (now >= t) { _repeatAt[k] = now + 0.05f; return true; }
             }
             return false;

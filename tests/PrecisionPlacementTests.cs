@@ -101,6 +101,16 @@ namespace PlacementPlus.Tests
         }
 
         [Fact]
+        public void Key_held_from_before_the_session_repeats_after_the_delay()
+        {
+            Interactable item = Carry();
+            Engine.Step(KeyCode.UpArrow);
+            Engine.Step(KeyCode.UpArrow, KeyCode.V);
+            for (int frame = 0; frame < 20; frame++) Engine.Step(KeyCode.UpArrow);
+            Near(Start + new Vector3(0f, 0f, 0.1f), item.controller.transform.position);
+        }
+
+        [Fact]
         public void Axis_cycling_stays_on_yaw_without_pitch_and_roll()
         {
             Interactable item = Carry();

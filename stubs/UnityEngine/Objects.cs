@@ -63,8 +63,6 @@ namespace UnityEngine
             return c;
         }
 
-        public T GetComponent<T>() where T : class => _components.OfType<T>().FirstOrDefault();
-
         public Il2CppArrayBase<T> GetComponentsInChildren<T>(bool includeInactive) where T : class
         {
             var found = new List<T>();
