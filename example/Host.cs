@@ -26,25 +26,23 @@ namespace PlacementPlus.Example
     public class Scene
     {
         public const int SurfaceLayer = 29;
-        public readonly GameObject Game = new GameObject("Game");
         public readonly NewFloor Floor = new NewFloor { defaultCeilingHeight = 30 };   // 3 m
         public readonly NewAddress Home = new NewAddress();
         public readonly NewRoom Room = new NewRoom { name = "Apartment" };
-        public readonly SessionData Session;
         public readonly Player Player;
-        public readonly Transform Camera;
         int _ids;
 
         // A 12 m square room, 3 m high, with nodes every 0.6 m; the player stands at its centre,
         // eyes 1.6 m up, facing +z.
         public Scene()
         {
-            Session = Game.AddComponent<SessionData>();
-            Session.play = Session.startedGame = true;
+            var game = new GameObject("Game");
+            var session = game.AddComponent<SessionData>();
+            session.play = session.startedGame = true;
             foreach (Type t in new[] { typeof(InterfaceController), typeof(PopupMessageController), typeof(InteractionController),
                                        typeof(BioScreenController), typeof(FirstPersonItemController), typeof(ActionController),
                                        typeof(PlayerApartmentController), typeof(Toolbox), typeof(CityData), typeof(PathFinder) })
-                typeof(GameObject).GetMethod("AddComponent").MakeGenericMethod(t).Invoke(Game, null);
+                typeof(GameObject).GetMethod("AddComponent").MakeGenericMethod(t).Invoke(game, null);
             Toolbox.Instance.heldObjectsObjectsLayerMask = 1 << SurfaceLayer;
             Strings.stringTable["evidence.names"] = new Dictionary<string, Strings.DisplayString>();
 
@@ -68,7 +66,6 @@ namespace PlacementPlus.Example
             eyes.transform.parent = body.transform;
             eyes.transform.localPosition = new Vector3(0f, 1.6f, 0f);
             Player.cam = eyes.AddComponent<Camera>();
-            Camera = eyes.transform;
             Player.currentNode = PathFinder.Instance.nodeMap[new Vector3Int(0, 0, 0)];
             Player.currentRoom = Room;
             Player.home = Home;
