@@ -90,7 +90,7 @@ internal static class ApartmentShutters
 			// Stays silent until the game has started, so loading a save drives doors without
 			// sound.
 			bool silent = true;
-			try { silent = SessionData.Instance != null && SessionData.Instance.startedGame; } catch { }
+			try { silent = SessionData.Instance == null || !SessionData.Instance.startedGame; } catch { }
 
 			var rooms = addr.rooms;
 			for (int r = 0; r < rooms.Count; r++)
