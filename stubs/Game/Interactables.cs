@@ -71,7 +71,7 @@ public class Interactable
 
     // A breaker's switch is the floor's power: switching one off sets off the alarm lockdown.
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void SetSwitchState(bool val, Actor interactor, bool playSound, bool forceUpdate, bool ignoreLinks)
+    public void SetSwitchState(bool val, Actor interactor, bool silent, bool forceUpdate, bool ignoreLinks)
     {
         sw0 = val;
         if (preset.specialCaseFlag == InteractablePreset.SpecialCase.Breaker && node?.floor != null)
