@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.InteropTypes.Fields;  // Il2CppReferenceField
 using UnityEngine;
 
 // Probe key: dumps a grep-able census of every FurniturePreset (with the purchasable /

@@ -5,24 +5,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace Il2CppInterop.Runtime
-{
-    // Holds the namespace that src/ imports; nothing of it is called.
-    public static class IL2CPP { }
-}
-
 namespace Il2CppInterop.Runtime.InteropTypes
 {
     public class Il2CppObjectBase
     {
         public T TryCast<T>() where T : class => this as T;
     }
-}
-
-namespace Il2CppInterop.Runtime.InteropTypes.Fields
-{
-    // Holds the namespace that src/ imports; nothing of it is called.
-    public class Il2CppReferenceField<T> { }
 }
 
 namespace Il2CppInterop.Runtime.InteropTypes.Arrays
