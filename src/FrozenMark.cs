@@ -89,10 +89,9 @@ namespace PlacementPlus
 
         private static float F(string s)
         {
-            float v;
             // An unparseable field becomes 0 instead of failing the whole pose, e.g.
             // "1,x,3,0,90,0" gives pos (1,0,3).
-            return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : 0f;
+            return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : 0f;
         }
     }
 }

@@ -16,8 +16,7 @@ namespace PlacementPlus {
         // Watch-list for the diag: an item keeps being sampled for a few frames after it is
         // dropped, so a later reparent can still be seen.
         private sealed class Watch { public Interactable inter; public int start, stage; }
-        private static readonly System.Collections.Generic.List<Watch> _watch =
-            new System.Collections.Generic.List<Watch>();
+        private static readonly List<Watch> _watch = new List<Watch>();
 
         internal static void WatchAfterPutback(Interactable inter) {
             try {
@@ -445,7 +444,7 @@ namespace PlacementPlus {
         /// <summary>
         /// Unscaled time keeps repeat working while the game is paused or slowed.
         /// </summary>
-        readonly System.Collections.Generic.Dictionary<KeyCode, float> _repeatAt = new System.Collections.Generic.Dictionary<KeyCode, float>();
+        readonly Dictionary<KeyCode, float> _repeatAt = new Dictionary<KeyCode, float>();
 
         static Vector3 FlatForward() {
             Vector3 f = Player.Instance.cam.transform.forward; f.y = 0f;
@@ -530,7 +529,7 @@ namespace PlacementPlus {
                 Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppReferenceArray<Collider> cols = Physics.OverlapBox(center, extn, Quaternion.identity, SurfaceMask, QueryTriggerInteraction.Ignore);
                 // Without any overlap on the surface layer the item is not sunk into anything, so
                 // the plane search is skipped entirely.
-                if (cols == null || ((Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppArrayBase<Collider>)cols).Length == 0) return Vector3.zero;
+                if (cols == null || cols.Length == 0) return Vector3.zero;
                 List<KeyValuePair<Vector3, Vector3>> planes = FindPlanes(anchor);
                 if (planes.Count == 0) return Vector3.zero;
                 Vector3 total = Vector3.zero;
@@ -553,11 +552,10 @@ namespace PlacementPlus {
                     // Sinking of 0.05m or less is tolerated and gives no push, so items resting on
                     // a surface are not lifted every time.
                     if (pen <= 0.05f) continue;
-                    RaycastHit rh;
                     // The ray starts just in front of the plane at the deepest corner and casts
                     // back onto it; no hit means that corner is not over this surface, so the
                     // plane is skipped.
-                    if (!Physics.Raycast(cp + n * (pen + 0.02f), -n, out rh, pen + 0.015f,
+                    if (!Physics.Raycast(cp + n * (pen + 0.02f), -n, out RaycastHit rh, pen + 0.015f,
                                          SurfaceMask, QueryTriggerInteraction.Ignore)) continue;
                     // The surface actually hit must face the same way as the plane (within about
                     // 25 degrees), otherwise a different face was found and no push is applied.

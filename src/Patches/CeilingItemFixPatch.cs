@@ -20,7 +20,7 @@ namespace PlacementPlus.Patches
             {
                 // A missing CeilingFixItems entry counts as on.
                 if (!(PlacementConfig.CeilingFixItems?.Value ?? true)) return;
-                if ((Object)__instance == (Object)null || !__instance.isCarriedByPlayer) return;
+                if (__instance == null || !__instance.isCarriedByPlayer) return;
 
                 // Leave the item alone while the placement mode is active.
                 if (PlacementController.ModeActive) return;
@@ -51,7 +51,7 @@ namespace PlacementPlus.Patches
                     delta = Mathf.Min(delta, 2.0f);
 
                     // Lift the visual/physics object.
-                    Transform physT = (Object)__instance.alternativePhysicsParent != (Object)null
+                    Transform physT = __instance.alternativePhysicsParent != null
                         ? __instance.alternativePhysicsParent : __instance.transform;
                     Vector3 p = physT.position;
                     physT.position = new Vector3(p.x, p.y + delta, p.z);

@@ -17,8 +17,7 @@ namespace PlacementPlus.Patches
         {
             try
             {
-                bool on = PlacementConfig.FixtureMoveAway?.Value ?? true;
-                if (!on) return;
+                if (!(PlacementConfig.FixtureMoveAway?.Value ?? true)) return;
                 if (__instance == null || !__instance.furniturePlacementMode) return;
                 // A zero offset leaves the vanilla ghost and its node untouched.
                 if (PlacementController.FixtureOffsetX == 0f && PlacementController.FixtureOffsetZ == 0f) return;
@@ -46,13 +45,12 @@ namespace PlacementPlus.Patches
                                            Mathf.Round(sp.z / 0.3f) * 0.3f);
 
                 // Look up the node under the corrected cursor.
-                NewNode node = null;
                 // CityData and PathFinder singletons are assumed live; a null throws and is
                 // swallowed, leaving the vanilla result.
                 Vector3Int nodePos = CityData.Instance.RealPosToNodeInt(cur.position);
                 // When no node is found, __result keeps the vanilla node but the placement is
                 // marked invalid.
-                if (PathFinder.Instance.nodeMap.TryGetValue(nodePos, out node) && node != null)
+                if (PathFinder.Instance.nodeMap.TryGetValue(nodePos, out NewNode node) && node != null)
                     __result = node;
                 else
                     __instance.isPlacementValid = false;
