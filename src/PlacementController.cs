@@ -483,10 +483,9 @@ namespace PlacementPlus {
                 Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppArrayBase<Renderer> all = ctrl.GetComponentsInChildren<Renderer>(true);
                 if (all == null || all.Length == 0) return Vector3.zero;
                 List<Vector3[]> cornerSets = new List<Vector3[]>();
-                // large starts at +max and is shrunk with Min, small starts at -max and grown with
-                // Max, so after the loop large is the hull minimum and small the maximum.
-                Vector3 large = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-                Vector3 small = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+                // The hull's bounds; each renderer corner below widens min and max.
+                Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+                Vector3 max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
                 for (int ri = 0; ri < all.Length; ri++) {
                     Renderer r = all[ri];
                     if (r == null || !r.enabled) continue;
@@ -516,16 +515,16 @@ namespace PlacementPlus {
                             for (int sz = -1; sz <= 1; sz += 2) {
                                 Vector3 c = m.MultiplyPoint3x4(new Vector3(cen.x + sx * ext.x, cen.y + sy * ext.y, cen.z + sz * ext.z));
                                 cs[ci++] = c;
-                                large = Vector3.Min(large, c); small = Vector3.Max(small, c);
+                                min = Vector3.Min(min, c); max = Vector3.Max(max, c);
                             }
                     cornerSets.Add(cs);
                 }
                 // Every renderer was filtered out, so there is no hull to test.
                 if (cornerSets.Count == 0) return Vector3.zero;
-                Vector3 center = (large + small) * 0.5f;
+                Vector3 center = (min + max) * 0.5f;
                 // The 1mm padding keeps a flat (zero-thickness) hull from giving the overlap box a
                 // zero extent.
-                Vector3 extn = (small - large) * 0.5f + new Vector3(0.001f, 0.001f, 0.001f);
+                Vector3 extn = (max - min) * 0.5f + new Vector3(0.001f, 0.001f, 0.001f);
                 Il2CppInterop.Runtime.InteropTypes.Arrays.Il2CppReferenceArray<Collider> cols = Physics.OverlapBox(center, extn, Quaternion.identity, SurfaceMask, QueryTriggerInteraction.Ignore);
                 // Without any overlap on the surface layer the item is not sunk into anything, so
                 // the plane search is skipped entirely.
