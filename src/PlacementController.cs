@@ -6,7 +6,7 @@ namespace PlacementPlus {
     public class PlacementController : MonoBehaviour {
         // True while PlacementPlus internally picks up an item to convert it to a carried
         // object (hand -> moving), so patches treat it as OUR pickup, not the player's.
-        internal static bool EntryBInProgress;
+        internal static bool HandEntryInProgress;
 
         // When a hand-placed item is dropped this holds it, and the next Update dumps its state.
         internal static Interactable PendingDiag;
@@ -100,7 +100,7 @@ namespace PlacementPlus {
                 // New session (loaded save / reboot): reset the per-session state.
                 if (player != _lastPlayer) {
                     _lastPlayer = player;
-                    EntryBInProgress = false;
+                    HandEntryInProgress = false;
                     _shutterResyncDone = false;
                     _frozenHealDone = false;
                     if (_active) Exit(false);
@@ -193,7 +193,7 @@ namespace PlacementPlus {
         void EnterFromHand(Interactable held) {
             try {
                 var slot = BioScreenController.Instance.selectedSlot;
-                EntryBInProgress = true;          // our pickup, not the player's
+                HandEntryInProgress = true;          // our pickup, not the player's
                 bool reloc = false;
                 // The original relocation flag is read first so only items that had it get it
                 // back.
@@ -207,7 +207,7 @@ namespace PlacementPlus {
                 } finally {
                     // ALWAYS restore, or a cancel strands the item "not spawn-relevant",
                     // which the save filter rejects.
-                    EntryBInProgress = false;
+                    HandEntryInProgress = false;
                     try { if (reloc) held.SetSpawnPositionRelevent(true); } catch { }
                 }
                 // The pickup runs after the finally block, so the spawn flag is already restored.

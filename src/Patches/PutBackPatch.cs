@@ -39,7 +39,7 @@ internal static class PutBackPatch
             if (destroyObject) return;
             // Skipped while the other placement entry point is running, so the two paths do not
             // both move the same item.
-            if (PlacementController.EntryBInProgress) return;
+            if (PlacementController.HandEntryInProgress) return;
 
             Interactable inter = emptySlot != null ? emptySlot.GetInteractable() : null;
             if (inter == null) return;
@@ -91,7 +91,7 @@ internal static class PutBackPatch
             // Non-short-circuit ORs; every condition is cheap and none can throw. A throw that
             // went ahead or a destroyed item never gets its pose restored.
             if (!__state.valid | throwObject | destroyObject) return;
-            if (PlacementController.EntryBInProgress) return;
+            if (PlacementController.HandEntryInProgress) return;
             Interactable inter = __state.inter;
             if (inter == null || !__state.frozen) return;
 
