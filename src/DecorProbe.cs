@@ -58,12 +58,12 @@ public class DecorProbe : MonoBehaviour
 		// The file is written before the log echo, so the echo can end with the path.
 		string where = (PlacementConfig.WriteFile?.Value ?? true) ? WriteToFile(full) : null;
 
-		Plugin.Log2.LogMessage("[PlacementPlus] DecorProbe dump:");
+		Plugin.Logger.LogMessage("[PlacementPlus] DecorProbe dump:");
 		// Only lines passed through Line are echoed; per-row table output goes to the file alone.
 		foreach (string e in echo)
-			Plugin.Log2.LogMessage("  " + e);
+			Plugin.Logger.LogMessage("  " + e);
 		if (where != null)
-			Plugin.Log2.LogMessage("[PlacementPlus] full census written to: " + where);
+			Plugin.Logger.LogMessage("[PlacementPlus] full census written to: " + where);
 	}
 
 	void DumpFurnitureCensus(StringBuilder sb, List<string> echo)
@@ -517,7 +517,7 @@ public class DecorProbe : MonoBehaviour
 		catch (Exception e)
 		{
 			// Failure is only logged; the dump still reaches the log without a path.
-			Plugin.Log2.LogWarning("[PlacementPlus] file write failed: " + e.Message);
+			Plugin.Logger.LogWarning("[PlacementPlus] file write failed: " + e.Message);
 			return null;
 		}
 	}

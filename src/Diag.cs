@@ -30,13 +30,13 @@ namespace PlacementPlus
                 // Reference equality on the transforms; false whenever either side is null.
                 bool rootIsCtrl = root != null && ctrlT != null && root == ctrlT;
                 bool tChildOfRoot = moveT != null && root != null && moveT.IsChildOf(root);
-                Plugin.Log2.LogWarning("[PlacementPlus][DIAG " + tag + "] " + name + " altNull=" + altNull
+                Plugin.Logger.LogWarning("[PlacementPlus][DIAG " + tag + "] " + name + " altNull=" + altNull
                     + " rootIsCtrl=" + rootIsCtrl + " "
                     + "tChildOfRoot=" + tChildOfRoot
                     + " rootParent=" + ParentName(root)
                     + " ctrlParent=" + ParentName(ctrlT)
                     + " altParent=" + ParentName(alt));
-                Plugin.Log2.LogWarning("[PlacementPlus][DIAG " + tag + "] " + name
+                Plugin.Logger.LogWarning("[PlacementPlus][DIAG " + tag + "] " + name
                     + " rootPos=" + P(root) + " rootEul=" + E(root)
                     + " | ctrlPos=" + P(ctrlT) + " ctrlEul=" + E(ctrlT)
                     + " | altPos=" + P(alt) + " altEul=" + E(alt)
@@ -57,7 +57,7 @@ namespace PlacementPlus
                         // A renderer with underT=false would stay behind when the move target is
                         // moved.
                         bool underT = moveT != null && r.transform.IsChildOf(moveT);
-                        Plugin.Log2.LogWarning("[PlacementPlus][DIAG " + tag + "] " + name
+                        Plugin.Logger.LogWarning("[PlacementPlus][DIAG " + tag + "] " + name
                             + " rend[" + i + "]=" + r.name
                             + " underT=" + underT
                             + " center=" + PlacementController.V(r.bounds.center));
@@ -157,7 +157,7 @@ namespace PlacementPlus
                 }
                 catch { }
 
-                Plugin.Log2.LogWarning("[PlacementPlus][WATCH " + tag + "] " + name
+                Plugin.Logger.LogWarning("[PlacementPlus][WATCH " + tag + "] " + name
                     + " wPos=" + PlacementController.V(inter.wPos) + " "
                     + "rootPos=" + ((root != null) ? PlacementController.V(root.position) : "-")
                     + " distFromStored=" + distFromStored.ToString("0.###") + " "

@@ -218,7 +218,7 @@ namespace PlacementPlus {
                 // When no carried controller appeared, the item is handed back to the hand and no
                 // session opens.
                 if (co == null || co.interactable == null) {
-                    Plugin.Log2.LogWarning("[PlacementPlus] could not convert the held item to a carried object; returning it to the hand.");
+                    Plugin.Logger.LogWarning("[PlacementPlus] could not convert the held item to a carried object; returning it to the hand.");
                     try { FirstPersonItemController.Instance.PickUpItem(held, true, false, true, true, true); } catch { }
                     return;
                 }
@@ -231,7 +231,7 @@ namespace PlacementPlus {
                 _active = true;
                 Announce();
             } catch (System.Exception e) {
-                Plugin.Log2.LogWarning($"[PlacementPlus] enter-from-hand failed: {e.Message}");
+                Plugin.Logger.LogWarning($"[PlacementPlus] enter-from-hand failed: {e.Message}");
             }
         }
 
@@ -259,7 +259,7 @@ namespace PlacementPlus {
                 _axis = (_axis + 1) % 3;
                 // With pitch and roll off, cycling always lands back on yaw.
                 if (!(PlacementConfig.AllowPitchRoll?.Value ?? true)) _axis = 0;   // yaw only
-                Plugin.Log2.LogInfo("[PlacementPlus] rotation axis: " + AxisName());
+                Plugin.Logger.LogInfo("[PlacementPlus] rotation axis: " + AxisName());
             }
             // Reset/level: rotation back to upright (yaw snapped to 45 degrees).
             if (Input.GetKeyDown(PlacementConfig.Reset.Value))
@@ -267,12 +267,12 @@ namespace PlacementPlus {
             // Copy the current rotation; paste it onto the item being placed.
             if (Input.GetKeyDown(PlacementConfig.CopyRot.Value)) {
                 CopiedEuler = _euler;
-                Plugin.Log2.LogInfo($"[PlacementPlus] copied rotation {V(_euler)}");
+                Plugin.Logger.LogInfo($"[PlacementPlus] copied rotation {V(_euler)}");
             }
             // Paste does nothing until a rotation has been copied.
             if (Input.GetKeyDown(PlacementConfig.PasteRot.Value) && CopiedEuler.HasValue) {
                 _euler = CopiedEuler.Value;
-                Plugin.Log2.LogInfo($"[PlacementPlus] pasted rotation {V(_euler)}");
+                Plugin.Logger.LogInfo($"[PlacementPlus] pasted rotation {V(_euler)}");
             }
 
             // Confirm returns at once, so the same frame cannot also cancel.
@@ -337,7 +337,7 @@ namespace PlacementPlus {
                         _anchor += lift;
                         pp.SetPositionAndRotation(_anchor, Quaternion.Euler(_euler));
                         if (Verbose)
-                            Plugin.Log2.LogWarning($"[PlacementPlus] surface-clearance lifted {PresetName(_target)} by {V(lift)} -> {V(_anchor)}");
+                            Plugin.Logger.LogWarning($"[PlacementPlus] surface-clearance lifted {PresetName(_target)} by {V(lift)} -> {V(_anchor)}");
                     }
                 }
                 ActionController.Instance.PutDown(_target, Player.Instance.currentNode, Player.Instance);
@@ -365,16 +365,16 @@ namespace PlacementPlus {
                 if (Verbose) {
                     Vector3 altPos = _ctrl.alternativePhysicsParent != null
                         ? _ctrl.alternativePhysicsParent.position : _ctrl.transform.position;
-                    Plugin.Log2.LogWarning(
+                    Plugin.Logger.LogWarning(
                         "[PlacementPlus] FROZE " + PresetName(_target)
                         + ": anchor=" + V(_anchor) + " euler=" + V(_euler)
                         + " ctrlPos=" + V(_ctrl.transform.position) + " altParent=" + V(altPos)
                         + " wPos=" + V(_target.wPos));
                 }
                 Diag.DumpAnchors("FROZE", _target);
-                Plugin.Log2.LogInfo("[PlacementPlus] placed item at the previewed pose.");
+                Plugin.Logger.LogInfo("[PlacementPlus] placed item at the previewed pose.");
             } catch (System.Exception e) {
-                Plugin.Log2.LogWarning($"[PlacementPlus] confirm failed: {e.Message}");
+                Plugin.Logger.LogWarning($"[PlacementPlus] confirm failed: {e.Message}");
             }
             // Exit runs even if confirm threw, so a failed place still closes the session.
             Exit(true);
@@ -400,7 +400,7 @@ namespace PlacementPlus {
                     if (x.mtr >= 0f) x.MarkAsTrash(false, false, 0f);   // clear trash flags only
                 } catch { }
             }
-            if (n > 0) Plugin.Log2.LogWarning(
+            if (n > 0) Plugin.Logger.LogWarning(
                 $"[PlacementPlus] save-eligibility heal: re-forced {n} frozen item(s) from an earlier build.");
         }
 
@@ -423,7 +423,7 @@ namespace PlacementPlus {
                     if (ic != null) ic.DropThis(false);
                     FirstPersonItemController.Instance.PickUpItem(target, true, false, true, true, true);
                 } catch (System.Exception e) {
-                    Plugin.Log2.LogWarning($"[PlacementPlus] return-to-hand failed: {e.Message}");
+                    Plugin.Logger.LogWarning($"[PlacementPlus] return-to-hand failed: {e.Message}");
                 }
             }
         }
@@ -572,13 +572,13 @@ namespace PlacementPlus {
                 if (total.magnitude > LiftCap) {
                     total = total.normalized * LiftCap;
                     if (Verbose)
-                        Plugin.Log2.LogWarning(
+                        Plugin.Logger.LogWarning(
                             $"[PlacementPlus] surface-clearance capped at {LiftCap}m "
                             + "(item pushed deep through a wall)");
                 }
                 return total;
             } catch (System.Exception e) {
-                if (!_clearanceWarned) { _clearanceWarned = true; Plugin.Log2.LogWarning($"[PlacementPlus] surface-clearance disabled by error: {e.Message}"); }
+                if (!_clearanceWarned) { _clearanceWarned = true; Plugin.Logger.LogWarning($"[PlacementPlus] surface-clearance disabled by error: {e.Message}"); }
                 return Vector3.zero;
             }
         }
@@ -634,7 +634,7 @@ namespace PlacementPlus {
         string AxisName() { return _axis == 0 ? "Yaw" : (_axis == 1 ? "Pitch" : "Roll"); }
 
         void Announce() {
-            Plugin.Log2.LogInfo($"[PlacementPlus] precision place ON. Arrows move, PgUp/PgDn height, ,/. rotate, T axis, {PlacementConfig.Confirm.Value} place, {PlacementConfig.EnterKey.Value} cancel. Shift=coarse, Alt=fine.");
+            Plugin.Logger.LogInfo($"[PlacementPlus] precision place ON. Arrows move, PgUp/PgDn height, ,/. rotate, T axis, {PlacementConfig.Confirm.Value} place, {PlacementConfig.EnterKey.Value} cancel. Shift=coarse, Alt=fine.");
         }
 
         void OnGUI() {

@@ -12,7 +12,7 @@ namespace PlacementPlus
     [BepInPlugin("Velvenex.PlacementPlus", "PlacementPlus", "1.0.2")]
     public class Plugin : BasePlugin
     {
-        internal static BepInEx.Logging.ManualLogSource Log2;
+        internal static BepInEx.Logging.ManualLogSource Logger;
         internal static Harmony HarmonyInstance;
         internal static bool PatchesOk;
 
@@ -20,16 +20,16 @@ namespace PlacementPlus
         {
             // Log is an instance member; the static copy lets the static patch classes write to
             // the same log source.
-            Log2 = Log;
+            Logger = Log;
             PlacementConfig.Init(Config);
-            Log2.LogWarning("[PlacementPlus] loading — precision placement + put-back + ceiling fix.");
+            Logger.LogWarning("[PlacementPlus] loading — precision placement + put-back + ceiling fix.");
 
             bool patchOk = false;
             HarmonyInstance = new Harmony("Velvenex.PlacementPlus");
             // A failed PatchAll is logged rather than thrown, so the component injection below
             // still runs.
             try { HarmonyInstance.PatchAll(typeof(Plugin).Assembly); patchOk = true; }
-            catch (System.Exception e) { Log2.LogError($"[PlacementPlus] Harmony patch FAILED: {e.Message}"); }
+            catch (System.Exception e) { Logger.LogError($"[PlacementPlus] Harmony patch FAILED: {e.Message}"); }
 
             bool injOk = false;
             try
@@ -40,7 +40,7 @@ namespace PlacementPlus
                 AddComponent<PlacementController>();
                 injOk = true;
             }
-            catch (System.Exception e) { Log2.LogError($"[PlacementPlus] PlacementController injection FAILED: {e.Message}"); }
+            catch (System.Exception e) { Logger.LogError($"[PlacementPlus] PlacementController injection FAILED: {e.Message}"); }
 
             // PatchesOk is true only when both Harmony patching and controller injection
             // succeeded.
@@ -54,12 +54,12 @@ namespace PlacementPlus
                 {
                     ClassInjector.RegisterTypeInIl2Cpp<DecorProbe>();
                     AddComponent<DecorProbe>();
-                    Log2.LogWarning($"[PlacementPlus] DecorProbe active — press {PlacementConfig.ProbeKey.Value} to dump the decor census.");
+                    Logger.LogWarning($"[PlacementPlus] DecorProbe active — press {PlacementConfig.ProbeKey.Value} to dump the decor census.");
                 }
-                catch (System.Exception e) { Log2.LogError($"[PlacementPlus] DecorProbe injection FAILED: {e.Message}"); }
+                catch (System.Exception e) { Logger.LogError($"[PlacementPlus] DecorProbe injection FAILED: {e.Message}"); }
             }
 
-            Log2.LogWarning($"[PlacementPlus] loaded (patchesOk={PatchesOk}). Precision place key = {PlacementConfig.EnterKey.Value}, " +
+            Logger.LogWarning($"[PlacementPlus] loaded (patchesOk={PatchesOk}). Precision place key = {PlacementConfig.EnterKey.Value}, " +
                             $"ceiling fix = {PlacementConfig.CeilingFixItems.Value}, put-back restore = {PlacementConfig.PutBackRestorePose.Value}.");
         }
     }

@@ -76,15 +76,15 @@ namespace PlacementPlus.Patches
                     }
                     catch { }
                 }
-                Plugin.Log2.LogWarning($"[PlacementPlus] surfaced {surfaced} fixtures into the decor shop" +
+                Plugin.Logger.LogWarning($"[PlacementPlus] surfaced {surfaced} fixtures into the decor shop" +
                                        (secSet.Count > 0 ? " (including security fixtures)." : "."));
                 if (skipped.Count > 0)
-                    Plugin.Log2.LogWarning($"[PlacementPlus] skipped {skipped.Count} un-placeable (ceiling-mounted) fixtures: " +
+                    Plugin.Logger.LogWarning($"[PlacementPlus] skipped {skipped.Count} un-placeable (ceiling-mounted) fixtures: " +
                                            string.Join(", ", skipped));
             }
             catch (Exception e)
             {
-                Plugin.Log2.LogWarning($"[PlacementPlus] surface-hidden failed: {e.Message}");
+                Plugin.Logger.LogWarning($"[PlacementPlus] surface-hidden failed: {e.Message}");
             }
         }
 

@@ -21,7 +21,7 @@ namespace PlacementPlus.Patches
                 if (!FrozenMark.IsFrozen(__instance)) return true;
 
                 if (PlacementController.Verbose)
-                    Plugin.Log2.LogInfo($"[PlacementPlus] furniture-revert guard blocked reset on {PlacementController.PresetName(__instance)}");
+                    Plugin.Logger.LogInfo($"[PlacementPlus] furniture-revert guard blocked reset on {PlacementController.PresetName(__instance)}");
                 // Returning false skips the original reset entirely.
                 return false; // keep the saved offset
             }

@@ -36,7 +36,7 @@ namespace PlacementPlus.Patches
                     if (dist > 0.25f) return true; // moved away: let it wake
 
                     if (PlacementController.Verbose)
-                        Plugin.Log2.LogInfo($"[PlacementPlus] guard blocked wake on {PlacementController.PresetName(inter)} dist={dist:0.###}");
+                        Plugin.Logger.LogInfo($"[PlacementPlus] guard blocked wake on {PlacementController.PresetName(inter)} dist={dist:0.###}");
                 }
                 // A frozen item with no saved pose is also kept asleep.
                 return false;

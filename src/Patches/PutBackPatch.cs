@@ -101,7 +101,7 @@ internal static class PutBackPatch
             bool restored = __state.camDist <= 2.5f || Vector3.Distance(inter.wPos, __state.pos) <= 2f;
 
             if (PlacementController.Verbose)
-                Plugin.Log2.LogWarning($"[PlacementPlus] PUTBACK {PlacementController.PresetName(inter)}: " +
+                Plugin.Logger.LogWarning($"[PlacementPlus] PUTBACK {PlacementController.PresetName(inter)}: " +
                     $"stored={PlacementController.V(__state.pos)} euler={PlacementController.V(__state.euler)} " +
                     $"finalWPos={PlacementController.V(inter.wPos)} dist={Vector3.Distance(inter.wPos, __state.pos):0.###} " +
                     $"camDist={__state.camDist:0.##} -> {(restored ? "RESTORE" : "CLEAR")}");
@@ -134,7 +134,7 @@ internal static class PutBackPatch
                 {
                     var ctrl1 = inter.controller;
                     Vector3 ap1 = (ctrl1 != null && ctrl1.alternativePhysicsParent != null) ? ctrl1.alternativePhysicsParent.position : (ctrl1 != null ? ctrl1.transform.position : Vector3.zero);
-                    Plugin.Log2.LogWarning($"[PlacementPlus] PUTBACK {PlacementController.PresetName(inter)} restored: altParent={PlacementController.V(ap1)} wPos={PlacementController.V(inter.wPos)}");
+                    Plugin.Logger.LogWarning($"[PlacementPlus] PUTBACK {PlacementController.PresetName(inter)} restored: altParent={PlacementController.V(ap1)} wPos={PlacementController.V(inter.wPos)}");
                 }
                 Diag.DumpAnchors("PUTBACK-POST", inter);
                 PlacementController.PendingDiag = inter;
@@ -197,7 +197,7 @@ internal static class SecurityDecorPlaceablePatch
             if (PlacementController.Verbose && Time.time - _lastLog > 0.75f)
             {
                 _lastLog = Time.time;
-                Plugin.Log2.LogInfo($"[PlacementPlus] security placement {preset}: validBefore={nativeValid} " +
+                Plugin.Logger.LogInfo($"[PlacementPlus] security placement {preset}: validBefore={nativeValid} " +
                     $"node={node != null} roomMatch={roomOk} covers={coverCount}");
             }
 
@@ -233,7 +233,7 @@ internal static class SecurityDecorPlaceablePatch
         }
         catch (System.Exception e)
         {
-            Plugin.Log2.LogWarning($"[PlacementPlus] security placement guard error: {e.Message}");
+            Plugin.Logger.LogWarning($"[PlacementPlus] security placement guard error: {e.Message}");
         }
     }
 }
