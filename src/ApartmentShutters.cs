@@ -8,7 +8,8 @@ namespace PlacementPlus;
 internal static class ApartmentShutters
 {
 	/// <summary>
-	/// Counter with no reader or writer in this file; how it is used depends on callers elsewhere.
+	/// Above zero while one of our breakers is being switched; the floor alarm lockdown is skipped
+	/// meanwhile.
 	/// </summary>
 	internal static int SuppressLockdown;
 
