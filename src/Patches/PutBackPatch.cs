@@ -132,9 +132,8 @@ internal static class PutBackPatch
                 inter.SetSpawnPositionRelevent(true);
                 if (PlacementController.Verbose)
                 {
-                    var ctrl1 = inter.controller;
-                    Vector3 ap1 = (ctrl1 != null && ctrl1.alternativePhysicsParent != null) ? ctrl1.alternativePhysicsParent.position : (ctrl1 != null ? ctrl1.transform.position : Vector3.zero);
-                    Plugin.Logger.LogWarning($"[PlacementPlus] PUTBACK {PlacementController.PresetName(inter)} restored: altParent={PlacementController.V(ap1)} wPos={PlacementController.V(inter.wPos)}");
+                    Vector3 altPos = (c != null && c.alternativePhysicsParent != null) ? c.alternativePhysicsParent.position : (c != null ? c.transform.position : Vector3.zero);
+                    Plugin.Logger.LogWarning($"[PlacementPlus] PUTBACK {PlacementController.PresetName(inter)} restored: altParent={PlacementController.V(altPos)} wPos={PlacementController.V(inter.wPos)}");
                 }
                 Diag.DumpAnchors("PUTBACK-POST", inter);
                 PlacementController.PendingDiag = inter;
