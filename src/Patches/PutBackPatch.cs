@@ -132,7 +132,7 @@ internal static class PutBackPatch
                 inter.SetSpawnPositionRelevent(true);
                 if (PlacementController.Verbose)
                 {
-                    Vector3 altPos = (c != null && c.alternativePhysicsParent != null) ? c.alternativePhysicsParent.position : (c != null ? c.transform.position : Vector3.zero);
+                    Vector3 altPos = root != null ? root.position : Vector3.zero;
                     Plugin.Logger.LogWarning($"[PlacementPlus] PUTBACK {PlacementController.PresetName(inter)} restored: altParent={PlacementController.V(altPos)} wPos={PlacementController.V(inter.wPos)}");
                 }
                 Diag.DumpAnchors("PUTBACK-POST", inter);
